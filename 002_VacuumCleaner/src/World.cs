@@ -364,10 +364,10 @@ namespace VacuumCleaner {
                         }
                     }
                 } while (!bOneStepForward);
+                m_nTimeStep++;
                 m_parent.UpdateView();
                 if (m_bAnimation)   //in Run mode
                     Thread.Sleep(1000);
-                m_nTimeStep++;
                 Console.WriteLine("TimeStep = {0}", m_nTimeStep);
                 lock (m_hIdStepEvent) {
                     foreach (AutoResetEvent evStep in m_hIdStepEvent.Values)

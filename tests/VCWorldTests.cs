@@ -1,0 +1,76 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace VacuumCleaner.Tests
+{
+	public class VCWorldTests
+	{
+		static Window Open()
+		{
+			return new Window(() => new VCWorldForm(), "m_btnReset");
+		}
+
+		static object World(Window window, string strMethod)
+		{
+			object world = window.Field("m_vcWorld");
+			return world.GetType().GetMethod(strMethod).Invoke(world, null);
+		}
+
+		[Fact]
+		public void RandomRoomServesAgentsAndTheLabelsFollowEachRound()
+		{
+			using (Window window = Open())
+			{
+				window.Check("m_checkRandomMap", true);
+				Assert.False(window.Enabled("m_btnBrowse"));
+				window.Check("m_checkAnimation", false);
+				window.Do(() => ((System.Windows.Forms.NumericUpDown)window.Find("m_updownAgentNum")).Value = 2);
+				window.Click("m_btnStart");
+				Assert.False(window.Enabled("m_btnStart"));
+				Assert.True(window.Enabled("m_btnReset"));
+				using (Agent a1 = new Agent())
+				using (Agent a2 = new Agent())
+				{
+					a1.Send("1 alice");
+					a2.Send("2 bob");
+					string[] s1 = a1.Read().Split(' ');
+					Assert.Equal(new[] { "1", "1" }, new[] { s1[0], s1[1] });
+					Assert.StartsWith("2 1 ", a2.Read());
+					int nDirt = int.Parse(s1[4]);
+					Assert.Equal(nDirt > 0 ? "1 2 1 " + (nDirt - 1) : "1 2 0 0", a1.Ask("1 2 0"));
+					Assert.Equal("2 0", a2.Ask("2 5 0"));
+					Assert.Equal("1", window.WaitText("m_labelTimeStep", "1"));
+					Assert.Equal(1, World(window, "GetTimeStep"));
+					Assert.Equal(string.Format("{0:F2}", World(window, "GetScore")), window.Text("m_labelScore"));
+				}
+			}
+		}
+
+		[Fact]
+		public void BrowsedMapSetsTheAgentsAndDirtThatStartServes()
+		{
+			string strMap = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".map");
+			File.WriteAllText(strMap, "Dirt 5 3 4\nAgent 1 3 4\nAgent 2 7 9\nAgent 3 1 1\n");
+			using (Window window = Open())
+			{
+				window.ClickThroughDialog("m_btnBrowse", strMap);
+				Assert.Equal(Path.GetFileName(strMap), window.Text("m_labelMapFile"));
+				Assert.Equal("3", window.Text("m_updownAgentNum"));
+				window.Click("m_btnStart");
+				using (Agent a1 = new Agent())
+				using (Agent a2 = new Agent())
+				using (Agent a3 = new Agent())
+				{
+					a1.Send("1 alice");
+					a2.Send("2 bob");
+					a3.Send("3 carol");
+					Assert.Equal("1 1 3 4 5", a1.Read());
+					Assert.Equal("2 1 7 9 0", a2.Read());
+					Assert.Equal("3 1 1 1 0", a3.Read());
+					Assert.Equal("1 2 1 4", a1.Ask("1 2 0"));
+				}
+			}
+		}
+	}
+}
