@@ -97,5 +97,32 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+		[Theory]
+		[InlineData(false, "VCServer Finished")]
+		[InlineData(true, "VCServer 1 0 1 2 1 0 -1 -1")]
+		public void UntilClearDecidesWhetherRound1000EndsTheRun(bool bUntilClear, string strAfter)
+		{
+			using (Window window = Open())
+			{
+				window.Check("m_untilClear", bUntilClear);
+				window.ClickThroughDialog("BtnBrowse", WriteMap(Room));
+				window.Click("BtnStart");
+				using (Agent a1 = new Agent())
+				using (Agent a2 = new Agent())
+				{
+					a1.Send("Agent 1 hi");
+					a2.Send("Agent 2 yo");
+					Assert.StartsWith("VCServer 0 1 ", a1.Read());
+					Assert.StartsWith("VCServer 0 1 ", a2.Read());
+					for (int i = 0; i < 1000; i++)
+					{
+						Assert.StartsWith("VCServer 1 ", a1.Ask("Agent 1 1 1"));
+						Assert.StartsWith("VCServer 1 ", a2.Ask("Agent 2 1 1"));
+					}
+					Assert.Equal("1000", window.WaitText("m_time", "1000"));
+					Assert.Equal(strAfter, a1.Ask("Agent 1 1 1"));
+				}
+			}
+		}
 	}
 }

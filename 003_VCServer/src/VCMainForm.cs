@@ -168,6 +168,8 @@ namespace VCServer
 
 		private void m_untilClear_CheckedChanged(object sender, EventArgs e)
 		{
+			if (m_vcWorld != null)
+				m_vcWorld.m_bUntilClear = m_untilClear.Checked;
 		}
 	}
 }
