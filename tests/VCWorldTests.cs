@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace VacuumCleaner.Tests
@@ -69,6 +70,33 @@ namespace VacuumCleaner.Tests
 					Assert.Equal("2 1 7 9 0", a2.Read());
 					Assert.Equal("3 1 1 1 0", a3.Read());
 					Assert.Equal("1 2 1 4", a1.Ask("1 2 0"));
+				}
+			}
+		}
+		[Fact]
+		public void StartAfterResetBeginsANewRun()
+		{
+			using (Window window = Open())
+			{
+				window.Check("m_checkRandomMap", true);
+				window.Check("m_checkAnimation", false);
+				window.Do(() => ((System.Windows.Forms.NumericUpDown)window.Find("m_updownAgentNum")).Value = 1);
+				for (int nRun = 0; nRun < 2; nRun++)
+				{
+					window.Click("m_btnStart");
+					using (Agent agent = new Agent())
+					{
+						Assert.StartsWith("1 1 ", agent.Ask("1 alice"));
+						Assert.Equal("1 0", agent.Ask("1 5 0"));
+						Assert.Equal("1", window.WaitText("m_labelTimeStep", "1"));
+						Thread.Sleep(200);
+						window.Click("m_btnReset");
+						// The world is stopped: a command after Reset closes the connection.
+						Assert.Null(agent.Ask("1 5 0"));
+					}
+					Assert.True(window.Enabled("m_btnStart"));
+					Assert.True(window.Enabled("m_checkRandomMap"));
+					Assert.False(window.Enabled("m_btnBrowse"));
 				}
 			}
 		}

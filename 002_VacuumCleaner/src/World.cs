@@ -168,13 +168,14 @@ namespace VacuumCleaner {
             sw.WriteLine(strRtMsg);
             sw.Flush();
             while (true) {
-                // m_bReset is checked only between requests. A thread blocked in ReadLine or
-                // WaitOne does not see it.
+                strBuff = sr.ReadLine();
+                // m_bReset is checked once a request has come in, so a request after Reset, when
+                // the log is closed, closes the connection unanswered. A thread blocked in
+                // ReadLine or WaitOne does not see it.
                 if (m_bReset) {
                     agentSock.Close();
                     return;
                 }
-                strBuff = sr.ReadLine();
                 if (strBuff == null) {
                     agentSock.Close();
                     return;
@@ -379,6 +380,7 @@ namespace VacuumCleaner {
             m_bReset = true;
             m_listeningSock.Close();
             m_listeningSock = null;
+            CloseLogFile();
             Console.WriteLine("Reset");
         }
         private int SumDirt(int[][] arrDirt) {
