@@ -158,5 +158,22 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+		[Fact]
+		public void ShortOrOtherIdLinesGetNoAnswerAndKeepTheTurn()
+		{
+			using (ConsoleRun run = new ConsoleRun("-n 1"))
+			using (Agent agent = new Agent())
+			{
+				Assert.StartsWith("1 1 ", agent.Ask("1 alice"));
+				int nRound = 1;
+				foreach (string strBad in new[] { "1 2", "2 2 0" })
+				{
+					agent.Send(strBad);
+					Assert.Equal("", agent.Read(300));
+					Assert.Equal("1 0", agent.Ask("1 5 0"));
+					Assert.StartsWith("TimeStep = " + nRound++ + ",", run.WaitFor("TimeStep"));
+				}
+			}
+		}
 	}
 }

@@ -100,5 +100,28 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+		[Fact]
+		public void ShortOrOtherIdLinesGetNoAnswerAndKeepTheTurn()
+		{
+			using (Window window = Open())
+			{
+				window.Check("m_checkRandomMap", true);
+				window.Check("m_checkAnimation", false);
+				window.Do(() => ((System.Windows.Forms.NumericUpDown)window.Find("m_updownAgentNum")).Value = 1);
+				window.Click("m_btnStart");
+				using (Agent agent = new Agent())
+				{
+					Assert.StartsWith("1 1 ", agent.Ask("1 alice"));
+					int nRound = 1;
+					foreach (string strBad in new[] { "1 2", "2 2 0" })
+					{
+						agent.Send(strBad);
+						Assert.Equal("", agent.Read(300));
+						Assert.Equal("1 0", agent.Ask("1 5 0"));
+						Assert.Equal(nRound.ToString(), window.WaitText("m_labelTimeStep", (nRound++).ToString()));
+					}
+				}
+			}
+		}
 	}
 }

@@ -246,8 +246,6 @@ namespace VacuumCleanerConsole
 					break;
 				}
 
-				stepEvent.WaitOne();
-
 				strCommands = Regex.Split(strRecv, @"\s+");
 
 				// Lines with fewer than three tokens, or with another agent's id, get no reply and
@@ -257,6 +255,8 @@ namespace VacuumCleanerConsole
 				{
 					if (int.TryParse(strCommands[0], out nRecvId) && nRecvId == nId)
 					{
+						stepEvent.WaitOne();
+
 						if (!int.TryParse(strCommands[1], out nCmd))
 							nCmd = 0;
 

@@ -180,10 +180,8 @@ namespace VacuumCleaner {
                     agentSock.Close();
                     return;
                 }
-                //wait for event from main simulation loop
-                evStep.WaitOne();
                 arrAgentMsg = Regex.Split(strBuff, "\\s+");
-                // A short line uses up this step's signal without decrementing m_nPendingAgent.
+                // A short line gets no reply and leaves this step's signal for the next request.
                 // The main loop then keeps waiting until this agent sends a valid request.
                 if (arrAgentMsg.Length < 3)
                     continue;
@@ -191,6 +189,8 @@ namespace VacuumCleaner {
                 // A line whose ID differs from this connection's ID gets no reply. It also does
                 // not count toward the step.
                 if (Int32.TryParse(arrAgentMsg[0], out nMsgId) && nMsgId == nId) {
+                    //wait for event from main simulation loop
+                    evStep.WaitOne();
                     //exchange message should be "ID TYPE DIRECTION/POWER"
                     int nType;
                     Int32.TryParse(arrAgentMsg[1], out nType);
