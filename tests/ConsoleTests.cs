@@ -175,5 +175,21 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+		[Fact]
+		public void EachRunsLogHoldsThatRunsLinesAlone()
+		{
+			string strDir = MapDir();
+			foreach (int nRounds in new[] { 3, 1 })
+			{
+				using (ConsoleRun run = new ConsoleRun("-n 1", strDir))
+				using (Agent agent = new Agent())
+				{
+					agent.Ask("1 alice");
+					for (int i = 0; i < nRounds; i++)
+						Assert.Equal("1 0", agent.Ask("1 5 0"));
+				}
+			}
+			Assert.Equal(new[] { "0: 1 5 0 -> 1 0" }, File.ReadAllLines(Path.Combine(strDir, "log.txt")));
+		}
 	}
 }

@@ -124,7 +124,7 @@ namespace VacuumCleanerConsole
 			m_startedEvent = new EventWaitHandle(false, EventResetMode.ManualReset);
 			m_pendingChangedEvent = new AutoResetEvent(false);
 
-			m_logStream = new StreamWriter(File.OpenWrite("log.txt"));
+			m_logStream = new StreamWriter(File.Create("log.txt"));
 		}
 
 		public void ListenToAgent(object sock)

@@ -87,9 +87,7 @@ namespace VacuumCleaner {
             m_hIdStepEvent = new Hashtable();
             m_startedEvent = new EventWaitHandle(false, EventResetMode.ManualReset);
             m_pendingChangedEvent = new AutoResetEvent(false);
-            // File.OpenWrite does not truncate. Text from an older, longer log remains after the
-            // new content.
-            m_logStream = new StreamWriter(File.OpenWrite("log.txt"));
+            m_logStream = new StreamWriter(File.Create("log.txt"));
         }
 
 

@@ -522,7 +522,7 @@ namespace VCServer {
 
 			// The log is opened at the start of each run and closed by Reset, and each reply is
 			// logged with its time step.
-			m_logStream = new StreamWriter(File.OpenWrite("log.txt"));
+			m_logStream = new StreamWriter(File.Create("log.txt"));
 
 			bLoop = false;
 
