@@ -158,6 +158,7 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+
 		[Fact]
 		public void ShortOrOtherIdLinesGetNoAnswerAndKeepTheTurn()
 		{
@@ -175,6 +176,7 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+
 		[Fact]
 		public void EachRunsLogHoldsThatRunsLinesAlone()
 		{

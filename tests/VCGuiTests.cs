@@ -97,6 +97,7 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+
 		[Theory]
 		[InlineData(false, "VCServer Finished")]
 		[InlineData(true, "VCServer 1 0 1 2 1 0 -1 -1")]

@@ -12,6 +12,16 @@ namespace VacuumCleaner.Tests
 			return new Window(() => new VCWorldForm(), "m_btnReset");
 		}
 
+		/// <summary>Random checked, Animation unchecked, nAgent set.</summary>
+		static Window OpenRandom(int nAgent)
+		{
+			Window window = Open();
+			window.Check("m_checkRandomMap", true);
+			window.Check("m_checkAnimation", false);
+			window.Do(() => ((System.Windows.Forms.NumericUpDown)window.Find("m_updownAgentNum")).Value = nAgent);
+			return window;
+		}
+
 		static object World(Window window, string strMethod)
 		{
 			object world = window.Field("m_vcWorld");
@@ -21,12 +31,9 @@ namespace VacuumCleaner.Tests
 		[Fact]
 		public void RandomRoomServesAgentsAndTheLabelsFollowEachRound()
 		{
-			using (Window window = Open())
+			using (Window window = OpenRandom(2))
 			{
-				window.Check("m_checkRandomMap", true);
 				Assert.False(window.Enabled("m_btnBrowse"));
-				window.Check("m_checkAnimation", false);
-				window.Do(() => ((System.Windows.Forms.NumericUpDown)window.Find("m_updownAgentNum")).Value = 2);
 				window.Click("m_btnStart");
 				Assert.False(window.Enabled("m_btnStart"));
 				Assert.True(window.Enabled("m_btnReset"));
@@ -73,14 +80,12 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+
 		[Fact]
 		public void StartAfterResetBeginsANewRun()
 		{
-			using (Window window = Open())
+			using (Window window = OpenRandom(1))
 			{
-				window.Check("m_checkRandomMap", true);
-				window.Check("m_checkAnimation", false);
-				window.Do(() => ((System.Windows.Forms.NumericUpDown)window.Find("m_updownAgentNum")).Value = 1);
 				for (int nRun = 0; nRun < 2; nRun++)
 				{
 					window.Click("m_btnStart");
@@ -100,14 +105,12 @@ namespace VacuumCleaner.Tests
 				}
 			}
 		}
+
 		[Fact]
 		public void ShortOrOtherIdLinesGetNoAnswerAndKeepTheTurn()
 		{
-			using (Window window = Open())
+			using (Window window = OpenRandom(1))
 			{
-				window.Check("m_checkRandomMap", true);
-				window.Check("m_checkAnimation", false);
-				window.Do(() => ((System.Windows.Forms.NumericUpDown)window.Find("m_updownAgentNum")).Value = 1);
 				window.Click("m_btnStart");
 				using (Agent agent = new Agent())
 				{
