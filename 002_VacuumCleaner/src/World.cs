@@ -167,9 +167,9 @@ namespace VacuumCleaner {
             sw.Flush();
             while (true) {
                 strBuff = sr.ReadLine();
-                // m_bReset is checked once a request has come in, so a request after Reset, when
-                // the log is closed, closes the connection unanswered. A thread blocked in
-                // ReadLine or WaitOne does not see it.
+                // m_bReset is checked once a request has come in: after Reset, when the log is
+                // closed, the request closes the connection unanswered. A thread blocked in
+                // WaitOne does not see it.
                 if (m_bReset) {
                     agentSock.Close();
                     return;
