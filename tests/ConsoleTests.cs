@@ -11,28 +11,25 @@ namespace VacuumCleaner.Tests
 	/// </summary>
 	class ConsoleRun : IDisposable
 	{
-		public string m_strDir;
 		Process m_process;
 		BlockingCollection<string> m_output = new BlockingCollection<string>();
 
+		/// <summary>A new empty folder under the temporary folder.</summary>
+		public static string NewFolder()
+		{
+			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+		}
+
 		public ConsoleRun(string strArgs, string strDir = null)
 		{
-			m_strDir = strDir ?? Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 			ProcessStartInfo info = new ProcessStartInfo("mono",
 				"\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VCConsole.exe") + "\" " + strArgs);
-			info.WorkingDirectory = m_strDir;
+			info.WorkingDirectory = strDir ?? NewFolder();
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			m_process = Process.Start(info);
 			m_process.OutputDataReceived += (s, e) => { if (e.Data != null) m_output.Add(e.Data); };
 			m_process.BeginOutputReadLine();
-		}
-
-		public string WriteFile(string strName, string strText)
-		{
-			string strPath = Path.Combine(m_strDir, strName);
-			File.WriteAllText(strPath, strText);
-			return strPath;
 		}
 
 		/// <summary>The next printed line that starts with strStart, or null when none comes in time.</summary>
@@ -45,11 +42,6 @@ namespace VacuumCleaner.Tests
 			return null;
 		}
 
-		public string[] Log()
-		{
-			return File.ReadAllLines(Path.Combine(m_strDir, "log.txt"));
-		}
-
 		public void Dispose()
 		{
 			if (!m_process.HasExited)
@@ -60,11 +52,6 @@ namespace VacuumCleaner.Tests
 
 	public class ConsoleTests
 	{
-		static string MapDir()
-		{
-			return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-		}
-
 		[Fact]
 		public void NoArgumentsPrintsUsage()
 		{
@@ -107,7 +94,7 @@ namespace VacuumCleaner.Tests
 		[Fact]
 		public void MapFileSetsAgentsAndDirtAndTheScoreFollows()
 		{
-			string strDir = MapDir();
+			string strDir = ConsoleRun.NewFolder();
 			string strMap = Path.Combine(strDir, "room.map");
 			File.WriteAllText(strMap, "Dirt 5 3 4\nDirt 300 0 0\nDirt 7 30 2\nAgent 1 3 4\nAgent 2 0 0\nAgent 3 5 20\nsome note\n");
 			using (ConsoleRun run = new ConsoleRun("\"" + strMap + "\"", strDir))
@@ -180,7 +167,7 @@ namespace VacuumCleaner.Tests
 		[Fact]
 		public void EachRunsLogHoldsThatRunsLinesAlone()
 		{
-			string strDir = MapDir();
+			string strDir = ConsoleRun.NewFolder();
 			foreach (int nRounds in new[] { 3, 1 })
 			{
 				using (ConsoleRun run = new ConsoleRun("-n 1", strDir))

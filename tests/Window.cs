@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -21,7 +20,7 @@ namespace VacuumCleaner.Tests
 		{
 			m_strReset = strReset;
 			// Each window writes its log.txt in a folder of its own.
-			Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+			Environment.CurrentDirectory = ConsoleRun.NewFolder();
 			ManualResetEvent shown = new ManualResetEvent(false);
 			Thread thread = new Thread(() =>
 			{
