@@ -44,8 +44,8 @@ namespace VacuumCleaner.Tests
 
 		public void Dispose()
 		{
-			if (!m_process.HasExited)
-				m_process.Kill();
+			try { m_process.Kill(); }
+			catch (Exception) { } // it has ended by itself
 			m_process.WaitForExit();
 		}
 	}
