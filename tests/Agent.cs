@@ -70,6 +70,13 @@ namespace VacuumCleaner.Tests
 			return Read();
 		}
 
+		/// <summary>Ends the connection with a reset, as an agent that crashes does.</summary>
+		public void Abort()
+		{
+			m_client.Client.LingerState = new LingerOption(true, 0);
+			m_client.Client.Close();
+		}
+
 		public void Dispose()
 		{
 			m_client.Close();

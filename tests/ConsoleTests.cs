@@ -53,11 +53,14 @@ namespace VacuumCleaner.Tests
 	public class ConsoleTests
 	{
 		[Fact]
-		public void NoArgumentsPrintsUsage()
+		public void NoArgumentsOrNoAgentsPrintUsage()
 		{
-			using (ConsoleRun run = new ConsoleRun(""))
+			foreach (string strArgs in new[] { "", "-n 0", "a b c" })
 			{
-				Assert.Equal("Usage: VCConsole (-n AgentNum | MapFileName)", run.WaitFor(""));
+				using (ConsoleRun run = new ConsoleRun(strArgs))
+				{
+					Assert.Equal("Usage: VCConsole (-n AgentNum | MapFileName)", run.WaitFor(""));
+				}
 			}
 		}
 
@@ -96,7 +99,7 @@ namespace VacuumCleaner.Tests
 		{
 			string strDir = ConsoleRun.NewFolder();
 			string strMap = Path.Combine(strDir, "room.map");
-			File.WriteAllText(strMap, "Dirt 5 3 4\nDirt 300 0 0\nDirt 7 30 2\nAgent 1 3 4\nAgent 2 0 0\nAgent 3 5 20\nsome note\n");
+			File.WriteAllText(strMap, "Dirt 5 3 4\nDirt 300 0 0\nDirt 7 30 2\nDirt 9 -1 2\nAgent 1 3 4\nAgent 2 0 0\nAgent 3 5 20\nAgent 4 0 -3\nsome note\n");
 			using (ConsoleRun run = new ConsoleRun("\"" + strMap + "\"", strDir))
 			{
 				Assert.Equal("nAgent = 2", run.WaitFor("nAgent"));
@@ -120,6 +123,27 @@ namespace VacuumCleaner.Tests
 					Assert.Equal("2 2 0 0", a2.Ask("2 2 0"));
 					Assert.Equal("TimeStep = 3, Score = 2.04", run.WaitFor("TimeStep"));
 				}
+			}
+		}
+
+		[Fact]
+		public void AgentsThatLeaveNoLongerHoldUpTheRounds()
+		{
+			using (ConsoleRun run = new ConsoleRun("-n 3"))
+			using (Agent a2 = new Agent())
+			{
+				Agent a1 = new Agent(), a3 = new Agent();
+				a1.Send("1 alice");
+				a2.Send("2 bob");
+				a3.Send("3 carol");
+				Assert.StartsWith("1 1 ", a1.Read());
+				Assert.StartsWith("2 1 ", a2.Read());
+				Assert.StartsWith("3 1 ", a3.Read());
+				a1.Abort();
+				a3.Dispose();
+				Assert.Equal("2 0", a2.Ask("2 5 0"));
+				Assert.Equal("2 0", a2.Ask("2 5 0"));
+				Assert.StartsWith("TimeStep = 2,", run.WaitFor("TimeStep = 2"));
 			}
 		}
 

@@ -137,7 +137,15 @@ namespace VacuumCleanerConsole
 			StreamReader rStream = new StreamReader(ns);
 			StreamWriter tStream = new StreamWriter(ns);
 
-			strRecv = rStream.ReadLine();
+			try
+			{
+				strRecv = rStream.ReadLine();
+			}
+			catch (IOException)
+			{
+				// A connection reset by the agent ends it as a close does.
+				strRecv = null;
+			}
 
 			if (strRecv == null)
 			{
@@ -238,11 +246,27 @@ namespace VacuumCleanerConsole
 
 				// The command is read before waiting for the round, so a command sent early is
 				// held until Start releases this agent's step.
-				strRecv = rStream.ReadLine();
+				try
+				{
+					strRecv = rStream.ReadLine();
+				}
+				catch (IOException)
+				{
+					strRecv = null;
+				}
 
+				// An agent that has left is no longer counted: once the next round opens, the
+				// total and that round's pending count both lose it.
 				if (strRecv == null)
 				{
 					sockClient.Close();
+					stepEvent.WaitOne();
+					lock(m_oPendingAgentLock)
+					{
+						m_nAgent--;
+						m_nPendingAgent--;
+						m_pendingChangedEvent.Set();
+					}
 					break;
 				}
 
@@ -356,8 +380,11 @@ namespace VacuumCleanerConsole
 						}
 
 						// Print command Log
-						m_logStream.WriteLine(m_nTimeStep + ": " + strRecv + " -> " + strSend);
-						m_logStream.Flush();
+						lock (m_logStream)
+						{
+							m_logStream.WriteLine(m_nTimeStep + ": " + strRecv + " -> " + strSend);
+							m_logStream.Flush();
+						}
 
 						tStream.WriteLine(strSend);
 						tStream.Flush();
@@ -417,6 +444,7 @@ namespace VacuumCleanerConsole
 					catch
 					{
 						sockListen.Close();
+						break;
 					}
 				}
 			}
@@ -619,8 +647,13 @@ namespace VacuumCleanerConsole
 			VCConsole vc;
 			if (nAgent > 0)
 				vc = new VCConsole(nAgent);
-			else
+			else if (strMapFileName != null)
 				vc = new VCConsole(strMapFileName);
+			else
+			{
+				Console.WriteLine("Usage: VCConsole (-n AgentNum | MapFileName)");
+				return;
+			}
 
 			vc.Start();
 		}
@@ -639,8 +672,8 @@ namespace VacuumCleanerConsole
 		}
 
 		/// <summary>
-		/// Map lines are "Dirt amount X Y" and "Agent ID X Y"; other lines are ignored. A cell at
-		/// or past the grid limits is skipped, and a repeated agent id makes Hashtable.Add throw.
+		/// Map lines are "Dirt amount X Y" and "Agent ID X Y"; other lines are ignored. A cell
+		/// outside the grid is skipped, and a repeated agent id makes Hashtable.Add throw.
 		/// </summary>
 		void LoadMapFile(String strFile)
 		{
@@ -669,7 +702,7 @@ namespace VacuumCleanerConsole
 							int nX = int.Parse(strData[2]);
 							int nY = int.Parse(strData[3]);
 
-							if (nX < m_nMaxX && nY < m_nMaxY)
+							if (nX >= 0 && nY >= 0 && nX < m_nMaxX && nY < m_nMaxY)
 								m_arrDirt[nY][nX] = nData % 256;
 						}
 					}
@@ -682,7 +715,7 @@ namespace VacuumCleanerConsole
 							int nX = int.Parse(strData[2]);
 							int nY = int.Parse(strData[3]);
 
-							if (nX < m_nMaxX && nY < m_nMaxY)
+							if (nX >= 0 && nY >= 0 && nX < m_nMaxX && nY < m_nMaxY)
 								m_hIdInitPos.Add(nData, new YPoint(nX, nY));
 						}
 					}
