@@ -107,6 +107,61 @@ namespace VacuumCleaner.Tests
 		}
 
 		[Fact]
+		public void AgentsThatLeaveNoLongerHoldUpTheRounds()
+		{
+			using (Window window = OpenRandom(3))
+			{
+				window.Click("m_btnStart");
+				using (Agent a2 = new Agent())
+				{
+					Agent a1 = new Agent(), a3 = new Agent();
+					a1.Send("1 alice");
+					a2.Send("2 bob");
+					a3.Send("3 carol");
+					Assert.StartsWith("1 1 ", a1.Read());
+					Assert.StartsWith("2 1 ", a2.Read());
+					Assert.StartsWith("3 1 ", a3.Read());
+					a1.Abort();
+					a3.Dispose();
+					Assert.Equal("2 0", a2.Ask("2 5 0"));
+					Assert.Equal("2 0", a2.Ask("2 5 0"));
+					Assert.Equal("2", window.WaitText("m_labelTimeStep", "2"));
+				}
+			}
+		}
+
+		[Fact]
+		public void ResetClosesAgentsThatWaitForTheStartOrTheirTurn()
+		{
+			using (Window window = OpenRandom(2))
+			{
+				window.Click("m_btnStart");
+				using (Agent a1 = new Agent())
+				{
+					a1.Send("1 alice");
+					Assert.Equal("", a1.Read(300));
+					window.Click("m_btnReset");
+					Assert.Null(a1.Read());
+				}
+				Thread.Sleep(500);
+				window.Click("m_btnStart");
+				using (Agent a1 = new Agent())
+				using (Agent a2 = new Agent())
+				{
+					a1.Send("1 alice");
+					a2.Send("2 bob");
+					Assert.StartsWith("1 1 ", a1.Read());
+					Assert.StartsWith("2 1 ", a2.Read());
+					Assert.Equal("1 0", a1.Ask("1 5 0"));
+					a1.Send("1 5 0");
+					Assert.Equal("", a1.Read(300));
+					window.Click("m_btnReset");
+					Assert.Null(a1.Read());
+				}
+			}
+		}
+
+		[Fact]
 		public void ShortOrOtherIdLinesGetNoAnswerAndKeepTheTurn()
 		{
 			using (Window window = OpenRandom(1))

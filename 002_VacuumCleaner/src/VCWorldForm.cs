@@ -361,9 +361,8 @@ namespace VacuumCleaner
                                 nn = int.Parse(ss[1]);
                                 mm = int.Parse(ss[2]);
                                 pp = int.Parse(ss[3]);
-                                // Only the upper bounds are checked, so coordinates past the room
-                                // are skipped.
-                                if (mm < m_nMaxX && pp < m_nMaxY)
+                                // Coordinates outside the room are skipped.
+                                if (mm >= 0 && pp >= 0 && mm < m_nMaxX && pp < m_nMaxY)
                                 {
                                     // The amount is reduced modulo 256 so it fits the 0 to 255
                                     // grey scale: 300 becomes 44.
@@ -376,7 +375,7 @@ namespace VacuumCleaner
                             nn = int.Parse(ss[1]);
                             mm = int.Parse(ss[2]);
                             pp = int.Parse(ss[3]);
-                            if (mm < m_nMaxX && pp < m_nMaxY)
+                            if (mm >= 0 && pp >= 0 && mm < m_nMaxX && pp < m_nMaxY)
                             {
                                 // Hashtable.Add throws if two lines share an agent id.
                                 m_hIdInitPos.Add(nn, new YPoint(mm, pp));
@@ -388,6 +387,7 @@ namespace VacuumCleaner
                 // The agent count always follows the number of agents read from the file.
                 m_updownAgentNum.Value = m_hIdInitPos.Count;
             }
+            OF.Dispose();
         }
 
         private void m_checkRandomMap_CheckedChanged(object sender, EventArgs e)
@@ -397,6 +397,7 @@ namespace VacuumCleaner
                 m_btnBrowse.Enabled = false;
                 // Checking Random discards the chosen file so Start uses the random map.
                 m_strMapFile = null;
+                m_labelMapFile.Text = "";
             }
             else
                 m_btnBrowse.Enabled = true;

@@ -97,7 +97,14 @@ namespace VacuumCleaner {
             StreamReader sr = new StreamReader(netStream);
             StreamWriter sw = new StreamWriter(netStream);
 
-            String strBuff = sr.ReadLine();
+            String strBuff;
+            try {
+                strBuff = sr.ReadLine();
+            }
+            catch (IOException) {
+                // A connection reset by the agent ends it as a close does.
+                strBuff = null;
+            }
             if (strBuff == null) {
                 agentSock.Close();
                 return;
@@ -161,21 +168,38 @@ namespace VacuumCleaner {
             // All agent threads block here until Start sees the last agent arrive. No agent gets
             // its starting reply before the world is full.
             m_startedEvent.WaitOne();
+            // Reset sets the event as well, to close the connection.
+            if (m_bReset) {
+                agentSock.Close();
+                return;
+            }
             //reply message is "ID Move_Status New_X New_Y EnDirt"
             strRtMsg += nId + " " + "1 " + nX + " " + nY + " " + m_arrDirt[nY][nX];
             sw.WriteLine(strRtMsg);
             sw.Flush();
             while (true) {
-                strBuff = sr.ReadLine();
+                try {
+                    strBuff = sr.ReadLine();
+                }
+                catch (IOException) {
+                    strBuff = null;
+                }
                 // m_bReset is checked once a request has come in: after Reset, when the log is
-                // closed, the request closes the connection unanswered. A thread blocked in
-                // WaitOne does not see it.
+                // closed, the request closes the connection unanswered.
                 if (m_bReset) {
                     agentSock.Close();
                     return;
                 }
+                // An agent that has left is no longer counted: once the next step opens, the total
+                // and that step's pending count both lose it.
                 if (strBuff == null) {
                     agentSock.Close();
+                    evStep.WaitOne();
+                    lock (m_oPendingAgentLock) {
+                        m_nAgent--;
+                        m_nPendingAgent--;
+                        m_pendingChangedEvent.Set();
+                    }
                     return;
                 }
                 arrAgentMsg = Regex.Split(strBuff, "\\s+");
@@ -189,6 +213,10 @@ namespace VacuumCleaner {
                 if (Int32.TryParse(arrAgentMsg[0], out nMsgId) && nMsgId == nId) {
                     //wait for event from main simulation loop
                     evStep.WaitOne();
+                    if (m_bReset) {
+                        agentSock.Close();
+                        return;
+                    }
                     //exchange message should be "ID TYPE DIRECTION/POWER"
                     int nType;
                     Int32.TryParse(arrAgentMsg[1], out nType);
@@ -273,8 +301,10 @@ namespace VacuumCleaner {
                             break;
                     }
                     // Each log entry is "timestep: request -> reply".
-                    m_logStream.WriteLine(m_nTimeStep + ": " + strBuff + " -> " + strRtMsg);
-                    m_logStream.Flush();
+                    lock (m_logStream) {
+                        m_logStream.WriteLine(m_nTimeStep + ": " + strBuff + " -> " + strRtMsg);
+                        m_logStream.Flush();
+                    }
                     sw.WriteLine(strRtMsg);
                     sw.Flush();
                     //signal the main simulation loop
@@ -310,6 +340,7 @@ namespace VacuumCleaner {
                     }
                     catch {
                         listeningSock.Close();
+                        return;
                     }
                 }
             }
@@ -379,6 +410,12 @@ namespace VacuumCleaner {
             m_listeningSock.Close();
             m_listeningSock = null;
             CloseLogFile();
+            // Agent threads waiting for the start or a step are released to close their connections.
+            lock (m_oPendingAgentLock) {
+                m_startedEvent.Set();
+                foreach (AutoResetEvent evStep in m_hIdStepEvent.Values)
+                    evStep.Set();
+            }
             Console.WriteLine("Reset");
         }
         private int SumDirt(int[][] arrDirt) {

@@ -89,6 +89,7 @@ namespace VacuumCleaner
                     nVal = 255 - nVal;
                     Brush bb = new SolidBrush(Color.FromArgb(nVal, nVal, nVal));
                     g.FillRectangle(bb, x, y, m_nStep, m_nStep);
+                    bb.Dispose();
                 }
             }
         }
