@@ -98,6 +98,58 @@ namespace VacuumCleaner.Tests
 			}
 		}
 
+		[Fact]
+		public void AnAgentThatLeavesNoLongerHoldsUpTheSteps()
+		{
+			using (Window window = Open())
+			{
+				window.ClickThroughDialog("BtnBrowse", WriteMap(Room));
+				window.Click("BtnStart");
+				using (Agent a1 = new Agent())
+				{
+					Agent a2 = new Agent();
+					a1.Send("Agent 1 hi");
+					a2.Send("Agent 2 yo");
+					Assert.StartsWith("VCServer 0 1 ", a1.Read());
+					Assert.StartsWith("VCServer 0 1 ", a2.Read());
+					a2.Dispose();
+					Assert.Equal("VCServer 1 1 1 2 1 0 -1 -1", a1.Ask("Agent 1 1 1"));
+					Assert.Equal("VCServer 1 0 1 2 1 0 -1 -1", a1.Ask("Agent 1 1 1"));
+					Assert.Equal("2", window.WaitText("m_time", "2"));
+				}
+			}
+		}
+
+		[Fact]
+		public void ResetClosesAgentsThatWaitForTheStartOrTheirTurn()
+		{
+			using (Window window = Open())
+			{
+				window.ClickThroughDialog("BtnBrowse", WriteMap(Room));
+				window.Click("BtnStart");
+				using (Agent a1 = new Agent())
+				{
+					a1.Send("Agent 1 hi");
+					Assert.Equal("", a1.Read(300));
+					window.Click("BtnReset");
+					Assert.Null(a1.Read());
+				}
+				Thread.Sleep(500);
+				window.Click("BtnStart");
+				using (Agent a1 = new Agent())
+				using (Agent a2 = new Agent())
+				{
+					a1.Send("Agent 1 hi");
+					a2.Send("Agent 2 yo");
+					Assert.StartsWith("VCServer 0 1 ", a1.Read());
+					Assert.StartsWith("VCServer 0 1 ", a2.Read());
+					Assert.Equal("VCServer 100 0", a1.Ask("Agent 1 5 0"));
+					window.Click("BtnReset");
+					Assert.Null(a1.Read());
+				}
+			}
+		}
+
 		[Theory]
 		[InlineData(false, "VCServer Finished")]
 		[InlineData(true, "VCServer 1 0 1 2 1 0 -1 -1")]

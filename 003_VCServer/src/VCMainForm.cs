@@ -104,6 +104,7 @@ namespace VCServer
 						// centre at 15 pixels with start 5 and cell 20.
 						g.FillRectangle(cDirt, dirt.m_nX * m_nCellSize - m_nCellSize / 2F + m_nStartX - r, 
 								dirt.m_nY * m_nCellSize - m_nCellSize / 2F + m_nStartY - r, 2F * r, 2F * r);
+						cDirt.Dispose();
 					}
 				}
 				foreach (VCAgent agent in m_vcWorld.m_map.m_hIdAgent.Values)
@@ -113,6 +114,7 @@ namespace VCServer
 								agent.m_nY * m_nCellSize - m_nCellSize / 2F + m_nStartY - r, 2F * r, 2F * r);
 					g.DrawEllipse(Pens.White, agent.m_nX * m_nCellSize - m_nCellSize / 2F + m_nStartX - r, 
 							agent.m_nY * m_nCellSize - m_nCellSize / 2F + m_nStartY - r, 2F * r, 2F * r);
+					cAgent.Dispose();
 				}
 			}
         }
@@ -136,6 +138,7 @@ namespace VCServer
 					MessageBox.Show("Load failed: " + dlg.FileName, "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 			}
+			dlg.Dispose();
 		}
 
 		private void BtnStart_Click(object sender, EventArgs e)

@@ -87,6 +87,7 @@ namespace VCServer {
 						match = Regex.Match(strLine, @"Size\s+([0-9]*)\s+([0-9]*)");
 						if(!match.Success) {
 							Console.WriteLine("Invalid map Size format");
+							sr.Close();
 							return false;
 						}
 						
@@ -100,6 +101,7 @@ namespace VCServer {
 						match = Regex.Match(strLine, @"DirtType\s+([0-9]*)\s+(.*)$");
 						if(!match.Success) {
 							Console.WriteLine("Invalid DirtType format");
+							sr.Close();
 							return false;
 						}
 						
@@ -115,6 +117,7 @@ namespace VCServer {
 							@"Dirt\s+([0-9]*)\s+([0-9]*)\s+([0-9]*)\s+([0-9]*)");
 						if(!match.Success) {
 							Console.WriteLine("Invalid Dirt format");
+							sr.Close();
 							return false;
 						}
 						int	itypeDirt = Int32.Parse(match.Groups[1].ToString());
@@ -142,6 +145,7 @@ namespace VCServer {
 							@"Agent\s+([0-9]*)\s+([0-9]*)\s+([0-9]*)\s+([0-9]*)");
 						if(!match.Success) {
 							Console.WriteLine("Invalid Agent format");
+							sr.Close();
 							return false;
 						}
 
@@ -154,6 +158,7 @@ namespace VCServer {
 						// each id may connect only once.
 						if(m_hIdAgent.ContainsKey(agentId)) {
 							Console.WriteLine("Duplicate AgentID: {0}", agentId);
+							sr.Close();
 							return false;
 						}
 
@@ -248,7 +253,7 @@ namespace VCServer {
 			listeningSock.Listen(5);
 			// Accepts connections until a reset. Each client gets its own thread, which owns the
 			// socket. A failed Accept, such as after the listening socket is closed by Reset,
-			// closes the socket.
+			// closes the socket and ends the loop.
 			while(true) {
 				if(m_bReset) {
 					listeningSock.Close();
@@ -263,6 +268,7 @@ namespace VCServer {
 							thr.Start(clientSocket);
 						} catch {
 							listeningSock.Close();
+							break;
 						}
 					}
 				}
@@ -280,10 +286,12 @@ namespace VCServer {
             } catch {
                 command = null;
                 Console.WriteLine("Error when reading agent info");
+                agentSocket.Close();
                 return;
             }
             if(command == null) {
                 Console.WriteLine("Error when reading agent info");
+                agentSocket.Close();
                 return;
             }
 
@@ -355,6 +363,11 @@ namespace VCServer {
 			// The hello reply is held back until every agent has connected, so no agent can act
 			// before the first step begins.
 			m_startedEvent.WaitOne();
+			// Reset sets the event as well, to close the connection.
+			if(m_bReset) {
+				agentSocket.Close();
+				return;
+			}
 			sw.WriteLine(helloMessage);
 			sw.Flush();
 
@@ -473,21 +486,24 @@ namespace VCServer {
 							break;
 					}
 					// Once finished, every reply becomes "VCServer Finished" and this agent's
-					// thread returns without counting down. For example, with 3 agents, once time
-					// step 1000 is reached and m_bUntilClear is off, each agent's next command
-					// gets this reply.
+					// thread closes the connection and returns without counting down. For example,
+					// with 3 agents, once time step 1000 is reached and m_bUntilClear is off, each
+					// agent's next command gets this reply.
 					if(m_bFinished) {
 						helloMessage = "VCServer Finished";
 					}
 					try {
 						sw.WriteLine(helloMessage);
 						sw.Flush();
-						m_logStream.WriteLine(m_nTimeStep + ": " +command + " -> " + helloMessage);
-						m_logStream.Flush();
+						lock(m_logStream) {
+							m_logStream.WriteLine(m_nTimeStep + ": " +command + " -> " + helloMessage);
+							m_logStream.Flush();
+						}
 					} catch(Exception whatever) { 
 						Console.WriteLine(whatever.Message);
 					}
 					if(m_bFinished) {
+						agentSocket.Close();
                         return;
 					}
 
@@ -502,6 +518,16 @@ namespace VCServer {
 					// malformed command or wrong id instead loops back with "continue" and does
 					// not use up the agent's turn.
 					stepEvent.WaitOne();
+				} else {
+					// An agent that has gone is no longer counted: the open step and the steps
+					// after it wait for the others only, until Start counts the map's agents again.
+					agentSocket.Close();
+					lock(m_oPendingAgentLock) {
+						m_map.m_nAgent--;
+						m_nPendingAgent--;
+						m_pendingChangedEvent.Set();
+					}
+					return;
 				}
 			}
 		}
@@ -531,6 +557,7 @@ namespace VCServer {
 			m_nTimeStep = 0;
 			m_dScore = 0.0;
 
+			m_map.m_nAgent = m_map.m_hIdAgent.Count;
 			m_nPendingAgent = m_map.m_nAgent;
 			Thread		threadWaitForConnection = new Thread(new ThreadStart(WaitForConnection));
 			threadWaitForConnection.Start();
@@ -565,7 +592,7 @@ namespace VCServer {
 				// count.
 				do {
 					if(m_bReset)
-						break;
+						return;
 
 					bLoop = false;
 					m_pendingChangedEvent.WaitOne();
@@ -636,7 +663,8 @@ namespace VCServer {
 				return;
 
 			// Setting m_bReset makes the accept loop, the agent loops and Start exit the next time
-			// they check it, and closing the listening socket unblocks a pending Accept.
+			// they check it, and closing the listening socket unblocks a pending Accept. Setting
+			// the events wakes Start and the agent threads waiting for the start or a step.
 			m_bReset = true;
 
 			if(m_listeningSock != null) {
@@ -646,6 +674,14 @@ namespace VCServer {
 
 			m_logStream.Flush();
 			m_logStream.Close();
+
+			lock(m_oPendingAgentLock) {
+				m_startedEvent.Set();
+				foreach(AutoResetEvent e in m_hIdStepEvent.Values) {
+					e.Set();
+				}
+				m_pendingChangedEvent.Set();
+			}
 
 			m_bStarted = false;
 			Console.WriteLine("Reset");
