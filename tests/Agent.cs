@@ -77,6 +77,26 @@ namespace VacuumCleaner.Tests
 			m_client.Client.Close();
 		}
 
+		/// <summary>
+		/// For the console's protocol, which VC World shares: agents 1 to 3 join, then 1 ends with a
+		/// reset and 3 with a close, and 2 has two rounds answered alone. Returns agent 2, still joined.
+		/// </summary>
+		public static Agent LastOfThree()
+		{
+			Agent a1 = new Agent(), a2 = new Agent(), a3 = new Agent();
+			a1.Send("1 alice");
+			a2.Send("2 bob");
+			a3.Send("3 carol");
+			Xunit.Assert.StartsWith("1 1 ", a1.Read());
+			Xunit.Assert.StartsWith("2 1 ", a2.Read());
+			Xunit.Assert.StartsWith("3 1 ", a3.Read());
+			a1.Abort();
+			a3.Dispose();
+			Xunit.Assert.Equal("2 0", a2.Ask("2 5 0"));
+			Xunit.Assert.Equal("2 0", a2.Ask("2 5 0"));
+			return a2;
+		}
+
 		public void Dispose()
 		{
 			m_client.Close();

@@ -112,19 +112,8 @@ namespace VacuumCleaner.Tests
 			using (Window window = OpenRandom(3))
 			{
 				window.Click("m_btnStart");
-				using (Agent a2 = new Agent())
+				using (Agent.LastOfThree())
 				{
-					Agent a1 = new Agent(), a3 = new Agent();
-					a1.Send("1 alice");
-					a2.Send("2 bob");
-					a3.Send("3 carol");
-					Assert.StartsWith("1 1 ", a1.Read());
-					Assert.StartsWith("2 1 ", a2.Read());
-					Assert.StartsWith("3 1 ", a3.Read());
-					a1.Abort();
-					a3.Dispose();
-					Assert.Equal("2 0", a2.Ask("2 5 0"));
-					Assert.Equal("2 0", a2.Ask("2 5 0"));
 					Assert.Equal("2", window.WaitText("m_labelTimeStep", "2"));
 				}
 			}
