@@ -660,13 +660,10 @@ namespace VacuumCleanerConsole
 
 		void Start()
 		{
-			int nAgent;
-
 			if (m_worldThread != null)
 				return;
 
-			nAgent = m_nAgent;
-			m_vcWorld = new World(nAgent, this);
+			m_vcWorld = new World(m_nAgent, this);
 			m_worldThread = new Thread(new ThreadStart(m_vcWorld.Start));
 			m_worldThread.Start();
 		}

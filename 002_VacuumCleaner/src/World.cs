@@ -429,7 +429,7 @@ namespace VacuumCleaner {
             int nCurrentSumDirt = SumDirt(m_arrDirt);
             // The score is the percentage of dirt removed. With an initial 1000 and 250 left, the
             // score is 100 - 25 = 75. If the initial total is 0, the division gives NaN.
-            double dScore = (double)nCurrentSumDirt / (double)m_nInitSumDirt;
+            double dScore = (double)nCurrentSumDirt / m_nInitSumDirt;
             dScore *= 100;
             return (100 - dScore);
         }

@@ -83,7 +83,7 @@ namespace VCServer
 			
 			// G is the 60 degree sector; it chooses which of max, mid and min fills each RGB
 			// channel.
-			int G = (int)Math.Floor((double)(h/60));
+			int G = (int)Math.Floor(h/60);
 			if (300 <= h)
 				h-=360;
 			

@@ -99,7 +99,7 @@ namespace VCServer
 					{
 						// Weight over the map maximum gives a fraction in 0..1; heavier dirt gets
 						// a darker shade.
-						Brush cDirt = new SolidBrush(m_arrColors[dirt.m_nType % m_arrColors.Length].GetByDirt(dirt.m_nWeight * 1D / (double)m_vcWorld.m_map.m_nMaxDirtVal));
+						Brush cDirt = new SolidBrush(m_arrColors[dirt.m_nType % m_arrColors.Length].GetByDirt(dirt.m_nWeight * 1D / m_vcWorld.m_map.m_nMaxDirtVal));
 						// The half-cell shift puts coordinate 1 in the first cell: x=1 gives a
 						// centre at 15 pixels with start 5 and cell 20.
 						g.FillRectangle(cDirt, dirt.m_nX * m_nCellSize - m_nCellSize / 2F + m_nStartX - r, 

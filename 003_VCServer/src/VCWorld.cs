@@ -284,7 +284,6 @@ namespace VCServer {
             try {
 			    command = sr.ReadLine();
             } catch {
-                command = null;
                 Console.WriteLine("Error when reading agent info");
                 agentSocket.Close();
                 return;
@@ -330,7 +329,6 @@ namespace VCServer {
 			// so another agent's clean cannot change the weight mid-format. A cell with no dirt
 			// yields a fresh placeholder with type and weight -1.
 			lock(dirt) {
-				helloMessage = "VCServer 0 0";
 				helloMessage = String.Format("VCServer 0 1 {0} {1} {2} {3} {4} {5} {6} {7}",
 					agentInfo.m_nId, agentInfo.m_nX, agentInfo.m_nY, 
 					agentInfo.m_nType, dirt.m_nType, dirt.m_nWeight, 
