@@ -559,18 +559,18 @@ namespace VacuumCleanerConsole
 
 		public double GetScore()
 		{
-			double nScore;
+			double dScore;
 			
-			nScore = SumDirt(m_arrDirt); 
+			dScore = SumDirt(m_arrDirt); 
 
 			// The score is the percentage of the starting dirt that has been removed: 200 at start
 			// with 50 left gives 100 - 25 = 75. A starting total of 0 gives 0/0, which is NaN in
 			// double arithmetic.
-			nScore = nScore / m_nInitSumDirt;
-			nScore = nScore * 100;
-			nScore = 100 - nScore;
+			dScore = dScore / m_nInitSumDirt;
+			dScore = dScore * 100;
+			dScore = 100 - dScore;
 
-			return nScore;
+			return dScore;
 		}
 
 		public int GetTimeStep()

@@ -349,36 +349,36 @@ namespace VacuumCleaner
                     ss = Regex.Split(l, "\\s+");
                     if (ss != null && ss.Length > 0)
                     {
-                        int nn;
-                        int mm;
-                        int pp;
+                        int nData;
+                        int nX;
+                        int nY;
                         if (ss[0].Equals("Dirt"))
                         {
                             if (ss.Length >= 4)
                             {
                                 // int.Parse throws on a non-numeric field, which ends the load
                                 // with the file still open.
-                                nn = int.Parse(ss[1]);
-                                mm = int.Parse(ss[2]);
-                                pp = int.Parse(ss[3]);
+                                nData = int.Parse(ss[1]);
+                                nX = int.Parse(ss[2]);
+                                nY = int.Parse(ss[3]);
                                 // Coordinates outside the room are skipped.
-                                if (mm >= 0 && pp >= 0 && mm < m_nMaxX && pp < m_nMaxY)
+                                if (nX >= 0 && nY >= 0 && nX < m_nMaxX && nY < m_nMaxY)
                                 {
                                     // The amount is reduced modulo 256 so it fits the 0 to 255
                                     // grey scale: 300 becomes 44.
-                                    m_arrDirt[pp][mm] = nn % 256;
+                                    m_arrDirt[nY][nX] = nData % 256;
                                 }
                             }
                         }
                         else if (ss[0].Equals("Agent") && ss.Length >= 4)
                         {
-                            nn = int.Parse(ss[1]);
-                            mm = int.Parse(ss[2]);
-                            pp = int.Parse(ss[3]);
-                            if (mm >= 0 && pp >= 0 && mm < m_nMaxX && pp < m_nMaxY)
+                            nData = int.Parse(ss[1]);
+                            nX = int.Parse(ss[2]);
+                            nY = int.Parse(ss[3]);
+                            if (nX >= 0 && nY >= 0 && nX < m_nMaxX && nY < m_nMaxY)
                             {
                                 // Hashtable.Add throws if two lines share an agent id.
-                                m_hIdInitPos.Add(nn, new YPoint(mm, pp));
+                                m_hIdInitPos.Add(nData, new YPoint(nX, nY));
                             }
                         }
                     }

@@ -133,9 +133,9 @@ namespace VacuumCleaner {
             int nX = ptInit.X;
             int nY = ptInit.Y;
             YPoint ptCurrent = new YPoint(nX, nY);
-            String strEnDirt = arrAgentMsg[1];
+            String strName = arrAgentMsg[1];
 
-            Console.WriteLine("Agent {0} at {1} connected", nId, strEnDirt);
+            Console.WriteLine("Agent {0} at {1} connected", nId, strName);
             bool bIdTaken;
             // Checking and adding under one lock stops two connections from claiming the same ID
             // at once.

@@ -294,7 +294,7 @@ namespace VCServer {
                 return;
             }
 
-			String			helloMessage;
+			String			replyMessage;
 			Match			match;
 	
 			// The first line must be "Agent <id> <text>", and the text is only echoed to the
@@ -329,7 +329,7 @@ namespace VCServer {
 			// so another agent's clean cannot change the weight mid-format. A cell with no dirt
 			// yields a fresh placeholder with type and weight -1.
 			lock(dirt) {
-				helloMessage = String.Format("VCServer 0 1 {0} {1} {2} {3} {4} {5} {6} {7}",
+				replyMessage = String.Format("VCServer 0 1 {0} {1} {2} {3} {4} {5} {6} {7}",
 					agentInfo.m_nId, agentInfo.m_nX, agentInfo.m_nY, 
 					agentInfo.m_nType, dirt.m_nType, dirt.m_nWeight, 
 					m_map.m_nSizeX, m_map.m_nSizeY);
@@ -366,7 +366,7 @@ namespace VCServer {
 				agentSocket.Close();
 				return;
 			}
-			sw.WriteLine(helloMessage);
+			sw.WriteLine(replyMessage);
 			sw.Flush();
 
 			bool		bAgentMoved = false;
@@ -401,7 +401,7 @@ namespace VCServer {
                         cmd = 0;
 					bAgentMoved = false;
 					int param = 0;
-					helloMessage = "VCServer 100 0";
+					replyMessage = "VCServer 100 0";
 					switch(cmd) {
 						case 1:	//locomotion
 
@@ -446,7 +446,7 @@ namespace VCServer {
 							}
                             dirt = m_map.GetDirt(agentInfo.m_nX, agentInfo.m_nY);
 							lock(dirt) {
-								helloMessage = 
+								replyMessage = 
 									String.Format("VCServer {0} {1} {2} {3} {4} {5} {6} {7}",
                                     cmd, param, agentInfo.m_nId,
                                     agentInfo.m_nX, agentInfo.m_nY, agentInfo.m_nType,
@@ -472,7 +472,7 @@ namespace VCServer {
 									} else {
 										param = 2;		//mission ok, but no dirt
 									}
-									helloMessage = String.Format("VCServer {0} {1} {2} {3} {4} {5} {6} {7}", 
+									replyMessage = String.Format("VCServer {0} {1} {2} {3} {4} {5} {6} {7}", 
 										cmd, param, agentInfo.m_nId, agentInfo.m_nX, agentInfo.m_nY,
 										agentInfo.m_nType, dirt.m_nType, dirt.m_nWeight);
 								}
@@ -480,7 +480,7 @@ namespace VCServer {
 							break;
 
 						default:
-							helloMessage = "VCServer 100 0";
+							replyMessage = "VCServer 100 0";
 							break;
 					}
 					// Once finished, every reply becomes "VCServer Finished" and this agent's
@@ -488,13 +488,13 @@ namespace VCServer {
 					// with 3 agents, once time step 1000 is reached and m_bUntilClear is off, each
 					// agent's next command gets this reply.
 					if(m_bFinished) {
-						helloMessage = "VCServer Finished";
+						replyMessage = "VCServer Finished";
 					}
 					try {
-						sw.WriteLine(helloMessage);
+						sw.WriteLine(replyMessage);
 						sw.Flush();
 						lock(m_logStream) {
-							m_logStream.WriteLine(m_nTimeStep + ": " +command + " -> " + helloMessage);
+							m_logStream.WriteLine(m_nTimeStep + ": " +command + " -> " + replyMessage);
 							m_logStream.Flush();
 						}
 					} catch(Exception whatever) { 
