@@ -231,7 +231,7 @@ namespace VacuumCleaner {
                                 Int32.TryParse(arrAgentMsg[2], out nDirection);
                                 bRt = false;
                                 switch (nDirection) {
-                                    case 1://West
+                                    case 1://North
                                         // Directions 1 and 2 change Y, while 3 and 4 change X. A
                                         // move is refused when it would leave the range 0..max-1,
                                         // and the position then stays the same.
@@ -240,19 +240,19 @@ namespace VacuumCleaner {
                                             bRt = true;
                                         }
                                         break;
-                                    case 2://East
+                                    case 2://South
                                         if (ptCurrent.Y < (m_nMaxY - 1)) {
                                             ptCurrent.Y++;
                                             bRt = true;
                                         }
                                         break;
-                                    case 3://North
+                                    case 3://West
                                         if (ptCurrent.X > 0) {
                                             ptCurrent.X--;
                                             bRt = true;
                                         }
                                         break;
-                                    case 4://South
+                                    case 4://East
                                         if (ptCurrent.X < (m_nMaxX - 1)) {
                                             ptCurrent.X++;
                                             bRt = true;
